@@ -1,0 +1,14 @@
+using System;
+using Android.App;
+using Android.Runtime;
+
+namespace FENVORIO
+{
+    [Application]
+    public class MainApplication : MauiApplication
+    {
+        public MainApplication(IntPtr handle, JniHandleOwnership ownership) : base(handle,ownership){}
+
+        protected override MauiApp CreateMauiApp() => MauiProgram.CreateMauiApp();
+    }
+}
