@@ -40,7 +40,7 @@ public partial class FirstPage : ContentPage
 
         _timerCounter = 0;
 
-        BottomLine = Resources.App_Version;
+        BottomLine = Properties.Resources.App_Version;
         OnPropertyChanged(nameof(BottomLine));
 
     }

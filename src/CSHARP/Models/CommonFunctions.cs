@@ -46,7 +46,7 @@ namespace FENVORIO.Models
         /// <param name="textAlert">The message of the alert.</param>
         /// <param name="textButton">The text of the button on the alert.</param>
         /// <returns>Task.</returns>
-        public static Task ShowAlert(string textTitle, string textAlert, string textButton)
+        public static Task ShowAlert(string textTitle, string textAlert, string textButton = "OK")
         {
             if (!alertIsDisplayed)
             {
@@ -69,7 +69,7 @@ namespace FENVORIO.Models
         /// <param name="textTitle">The title of the alert.</param>
         /// <param name="textAlert">The message of the alert.</param>
         /// <param name="textButton">The text of the button on the alert.</param>
-        public static void ShowAlertNoAsync(string textTitle, string textAlert, string textButton)
+        public static void ShowAlertNoAsync(string textTitle, string textAlert, string textButton = "OK")
         {
             if (!alertIsDisplayed)
             {
