@@ -1,0 +1,69 @@
+using System.Text;
+using Microsoft.Maui.Storage;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace FENVORIO.Tests;
+
+/// <summary>
+/// The app as MauiProgram starts it, with the preferences in a file of this test run (ConfIp always
+/// 127.0.0.1, set before a page appears), the console captured and the user's alert answers on stdin.
+/// </summary>
+sealed class AppSession : IDisposable
+{
+    /// <summary>A UDP port where no module answers.</summary>
+    public const int NoModulePort = 16669;
+
+    static readonly StringBuilder Log = new();
+
+    static AppSession()
+    {
+        var file = Path.Combine(Path.GetTempPath(), $"fenvorio-tests-{Environment.ProcessId}.json");
+        File.Delete(file);
+        Environment.SetEnvironmentVariable("MAUI_PREFERENCES_FILE", file);
+        Console.SetOut(TextWriter.Synchronized(new LogWriter(Console.Out)));
+    }
+
+    public App App { get; }
+    public NavigationPage Nav { get; }
+    public FirstPage FirstPage { get; }
+    readonly int _mark;
+
+    public AppSession(string serialNumber = "000", int port = NoModulePort, string answers = "", int refresh = 600)
+    {
+        Preferences.Set("ConfIp", "127.0.0.1");
+        Preferences.Set("ConfPort", port.ToString());
+        Preferences.Set("ConfSerialNumber", serialNumber);
+        Preferences.Set("ConfRefresh", refresh);
+        Console.SetIn(new StringReader(answers));
+        _mark = Mark();
+        App = (App)MauiProgram.CreateMauiApp().CreateApplication();
+        Nav = (NavigationPage)App.MainPage;
+        FirstPage = (FirstPage)Nav.CurrentPage;
+        Nav.SendAppearing();
+    }
+
+    /// <summary>What the app printed since this session started.</summary>
+    public string Output => Since(_mark);
+
+    public static int Mark() { lock (Log) return Log.Length; }
+    public static string Since(int mark) { lock (Log) return Log.ToString(mark, Log.Length - mark); }
+
+    public static void WaitFor(Func<bool> condition, string what, int ms = 8000)
+    {
+        var end = DateTime.Now.AddMilliseconds(ms);
+        while (!condition() && DateTime.Now < end) Thread.Sleep(50);
+        Assert.True(condition(), "Timed out waiting for: " + what);
+    }
+
+    public static T Find<T>(Page page, Func<T, bool> match) where T : Element => page.Elements.OfType<T>().Single(match);
+
+    public void Dispose() => Nav.SendDisappearing();
+
+    sealed class LogWriter(TextWriter console) : TextWriter
+    {
+        public override Encoding Encoding => console.Encoding;
+        public override void Write(char value) { lock (Log) Log.Append(value); console.Write(value); }
+        public override void Write(string value) { lock (Log) Log.Append(value); console.Write(value); }
+    }
+}
