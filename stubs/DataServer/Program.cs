@@ -1,0 +1,2 @@
+// Stand-in for FENVORIO's data server: see DataServerApp.cs.
+DataServer.DataServerApp.Create(args).Run();
