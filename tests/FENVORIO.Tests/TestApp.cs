@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using Microsoft.Maui.Storage;
 
@@ -22,6 +23,7 @@ sealed class AppSession : IDisposable
         File.Delete(file);
         Environment.SetEnvironmentVariable("MAUI_PREFERENCES_FILE", file);
         Console.SetOut(TextWriter.Synchronized(new LogWriter(Console.Out)));
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
     }
 
     public App App { get; }
@@ -29,12 +31,15 @@ sealed class AppSession : IDisposable
     public FirstPage FirstPage { get; }
     readonly int _mark;
 
-    public AppSession(string serialNumber = "000", int port = NoModulePort, string answers = "", int refresh = 600)
+    public AppSession(string serialNumber = "000", int port = NoModulePort, string answers = "", int refresh = 600, int refreshLocal = 10, int chartCount = 500, int detailDays = 3)
     {
         Preferences.Set("ConfIp", "127.0.0.1");
         Preferences.Set("ConfPort", port.ToString());
         Preferences.Set("ConfSerialNumber", serialNumber);
         Preferences.Set("ConfRefresh", refresh);
+        Preferences.Set("ConfRefreshLocal", refreshLocal);
+        Preferences.Set("ConfMainPageChartValueCount", chartCount);
+        Preferences.Set("ConfDetailChartDays", detailDays);
         Console.SetIn(new StringReader(answers));
         _mark = Mark();
         App = (App)MauiProgram.CreateMauiApp().CreateApplication();
