@@ -804,11 +804,12 @@ public partial class FirstPage : ContentPage
     private void UtmsModule_UdpJustReceived(object sender, EventArgs e)
     {
         Console.WriteLine($"UDP Just received:");
-        if (_utmsModule != null)
+        var utmsModule = _utmsModule;
+        if (utmsModule != null)
         {
-            while (_utmsModule.UdpRespAvailable())
+            while (utmsModule.UdpRespAvailable())
             {
-                ProcessClientUdpResponse( _utmsModule.GetUdpResp());
+                ProcessClientUdpResponse( utmsModule.GetUdpResp());
             }
         }
     }

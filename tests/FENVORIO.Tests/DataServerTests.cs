@@ -14,28 +14,28 @@ public class DataServerTests(DataServerFixture server)
 
         using var s = new AppSession(serialNumber: sn, refresh: 2);
         var page = s.FirstPage;
-        AppSession.WaitFor(() => page.TextTemperature1 == "21.5°C", "newest record");
+        AppSession.WaitFor(() => page.TextTemperature1 == "21,5°C", "newest record");
         Assert.Equal(Now.AddHours(-1).ToString(), page.TextLastDateTime);
         Assert.Equal("min 18 °C - max 26 °C", page.MinSetTemperature);
-        Assert.Equal("3.25°C", page.TextTemperature2);
-        Assert.Equal("min = 19.5°C", page.TextTemp1Min);
-        Assert.Equal("max = 23.5°C", page.TextTemp1Max);
+        Assert.Equal("3,25°C", page.TextTemperature2);
+        Assert.Equal("min = 19,5°C", page.TextTemp1Min);
+        Assert.Equal("max = 23,5°C", page.TextTemp1Max);
         Assert.Equal(Now.AddHours(-4).ToString(), page.TextTemp1MinDate);
         Assert.Equal(Now.AddHours(-3).ToString(), page.TextTemp1MaxDate);
-        Assert.Equal("min = 2.25°C", page.TextTemp2Min);
+        Assert.Equal("min = 2,25°C", page.TextTemp2Min);
         Assert.Equal(Now.AddHours(-5).ToString(), page.TextTemp2MaxDate);
         Assert.Equal(("ON", "OFF"), (page.TextRele1Status, page.TextRele2Status));
         Assert.Equal("Celková doba běhu\n1 den 0h 0min 0s", page.TextTotalRunTime);
-        Assert.Equal("Zapnuto 25.00 % celkové doby.", page.TextRele1PercentRunTime);
+        Assert.Equal("Zapnuto 25,00 % celkové doby.", page.TextRele1PercentRunTime);
         Assert.Equal("OPEN", page.TextDoorStatus);
 
         await DataServerFixture.Insert(sn, Now.AddMinutes(-30), t1: 22.5f);
-        AppSession.WaitFor(() => page.TextTemperature1 == "22.5°C", "refresh by the timer");
+        AppSession.WaitFor(() => page.TextTemperature1 == "22,5°C", "refresh by the timer");
 
         GlobalVariables.confRefreshInterval = 600;
         await DataServerFixture.Insert(sn, Now.AddMinutes(-10), t1: 23.5f);
         AppSession.Find<Button>(page, b => b.Text == null).Tap(); // the refresh button: its text is bound
-        AppSession.WaitFor(() => page.TextTemperature1 == "23.5°C", "refresh by the button");
+        AppSession.WaitFor(() => page.TextTemperature1 == "23,5°C", "refresh by the button");
     }
 
     [Fact]

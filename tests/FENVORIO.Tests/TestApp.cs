@@ -8,7 +8,8 @@ namespace FENVORIO.Tests;
 
 /// <summary>
 /// The app as MauiProgram starts it, with the preferences in a file of this test run (ConfIp always
-/// 127.0.0.1, set before a page appears), the console captured and the user's alert answers on stdin.
+/// 127.0.0.1, set before a page appears), the console captured, the user's alert answers on stdin
+/// and the phone's Czech culture.
 /// </summary>
 sealed class AppSession : IDisposable
 {
@@ -22,8 +23,8 @@ sealed class AppSession : IDisposable
         var file = Path.Combine(Path.GetTempPath(), $"fenvorio-tests-{Environment.ProcessId}.json");
         File.Delete(file);
         Environment.SetEnvironmentVariable("MAUI_PREFERENCES_FILE", file);
-        Console.SetOut(TextWriter.Synchronized(new LogWriter(Console.Out)));
-        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        Console.SetOut(new LogWriter());
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("cs-CZ"); // as on a Czech phone
     }
 
     public App App { get; }
@@ -57,18 +58,21 @@ sealed class AppSession : IDisposable
     public static void WaitFor(Func<bool> condition, string what, int ms = 8000)
     {
         var end = DateTime.Now.AddMilliseconds(ms);
-        while (!condition() && DateTime.Now < end) Thread.Sleep(50);
-        Assert.True(condition(), "Timed out waiting for: " + what);
+        bool met;
+        while (!(met = condition()) && DateTime.Now < end) Thread.Sleep(50);
+        Assert.True(met, "Timed out waiting for: " + what);
     }
 
     public static T Find<T>(Page page, Func<T, bool> match) where T : Element => page.Elements.OfType<T>().Single(match);
 
     public void Dispose() => Nav.SendDisappearing();
 
-    sealed class LogWriter(TextWriter console) : TextWriter
+    /// <summary>Keeps what the app prints; it takes no lock but the log's own, so it cannot deadlock with the console.</summary>
+    sealed class LogWriter : TextWriter
     {
-        public override Encoding Encoding => console.Encoding;
-        public override void Write(char value) { lock (Log) Log.Append(value); console.Write(value); }
-        public override void Write(string value) { lock (Log) Log.Append(value); console.Write(value); }
+        public override Encoding Encoding => Encoding.UTF8;
+        public override void Write(char value) { lock (Log) Log.Append(value); }
+        public override void Write(string value) { lock (Log) Log.Append(value); }
+        public override void WriteLine(string value) { lock (Log) Log.Append(value).Append('\n'); }
     }
 }

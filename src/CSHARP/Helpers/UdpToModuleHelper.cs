@@ -203,6 +203,7 @@ namespace FENVORIO.UDP_toDelete
                     {
                         Byte[] receiveBytes = _MyUdpClient.Receive(ref remoteIpEndPoint);
                         _Response = Encoding.ASCII.GetString(receiveBytes);
+                        _NewResponse = true;
                         Console.WriteLine("\nUDP Receive ... {0}", _Response);
                         Wait_Result = true;
                     }

@@ -524,11 +524,12 @@ public partial class AppConfig : ContentPage
     {
         Console.WriteLine("UDP Just received Config method STARTED:");
 
-        if (_utmsModuleConfig != null)
+        var utmsModuleConfig = _utmsModuleConfig;
+        if (utmsModuleConfig != null)
         {
-            while (_utmsModuleConfig.UdpRespAvailable())
+            while (utmsModuleConfig.UdpRespAvailable())
             {
-                ProcessClientUdpResponse(_utmsModuleConfig.GetUdpResp());
+                ProcessClientUdpResponse(utmsModuleConfig.GetUdpResp());
             }
         }
     }
