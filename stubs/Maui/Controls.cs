@@ -171,19 +171,10 @@ namespace Microsoft.Maui.Controls
         }
     }
 
-    public class ImageButton : View
+    /// <summary>Taps as a Button does; it shows an image instead of a text.</summary>
+    public class ImageButton : Button
     {
         public string Source { get; set; }
-        public event EventHandler Pressed;
-        public event EventHandler Clicked;
-
-        /// <summary>A user's tap: Pressed, then Clicked; nothing when the button is hidden or disabled.</summary>
-        public void Tap()
-        {
-            if (!IsVisible || !IsEnabled) return;
-            Pressed?.Invoke(this, EventArgs.Empty);
-            Clicked?.Invoke(this, EventArgs.Empty);
-        }
     }
 
     public class ToolbarItem : Element

@@ -72,6 +72,8 @@ public class DataServerTests(DataServerFixture server)
         var door = chart.DetailChartItems.Single(d => d.TempIn == 1);
         Assert.Equal((true, true, false), (door.DoorOpened, door.HeatIsOn, door.CoolIsOn));
         Thread.Sleep(300);
+        chart.FindByName<TimePicker>("TimeTo").Time = new TimeSpan(23, 59, 0);
+        Assert.True(refresh.IsVisible);
 
         chart.FindByName<CheckBox>("CheckForAllData").IsChecked = true;
         Assert.True(refresh.IsVisible);
