@@ -34,7 +34,6 @@ namespace Microsoft.Maui.Controls
     public class VisualElement : Element
     {
         public bool IsVisible { get; set; } = true;
-        public bool IsEnabled { get; set; } = true;
         public event EventHandler Loaded;
 
         internal void SendLoaded() => Loaded?.Invoke(this, EventArgs.Empty);
@@ -81,13 +80,17 @@ namespace Microsoft.Maui.Controls
             return Task.CompletedTask;
         }
 
+        /// <summary>The user's answer is one line of standard input, read without holding up the main thread.</summary>
         public Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
         {
             Console.WriteLine($"[ALERT] {title}: {message} [{accept}/{cancel}]");
-            var answer = Console.In.ReadLine();
-            bool accepted = answer != null && string.Equals(answer.Trim(), accept, StringComparison.OrdinalIgnoreCase);
-            Console.WriteLine($"[ALERT] answer: {(accepted ? accept : cancel)}");
-            return Task.FromResult(accepted);
+            return Task.Run(() =>
+            {
+                var answer = Console.In.ReadLine();
+                bool accepted = answer != null && string.Equals(answer.Trim(), accept, StringComparison.OrdinalIgnoreCase);
+                Console.WriteLine($"[ALERT] answer: {(accepted ? accept : cancel)}");
+                return accepted;
+            });
         }
 
         protected override void OnPropertyChanged([CallerMemberName] string propertyName = null)
@@ -162,10 +165,10 @@ namespace Microsoft.Maui.Controls
         public event EventHandler Pressed;
         public event EventHandler Clicked;
 
-        /// <summary>A user's tap: Pressed, then Clicked; nothing when the button is hidden or disabled.</summary>
+        /// <summary>A user's tap: Pressed, then Clicked; nothing when the button is hidden.</summary>
         public void Tap()
         {
-            if (!IsVisible || !IsEnabled) return;
+            if (!IsVisible) return;
             Pressed?.Invoke(this, EventArgs.Empty);
             Clicked?.Invoke(this, EventArgs.Empty);
         }

@@ -1,5 +1,5 @@
 // Stand-in for MAUI's hosting, main thread and preferences (stubs/Maui): only the members that
-// FENVORIO and the stand-in host call. Preferences are kept in a JSON file so that settings survive a
+// FENVORIO, the stand-in host and the tests call. Preferences are kept in a JSON file so that settings survive a
 // restart as on the phone: $MAUI_PREFERENCES_FILE, else FENVORIO/preferences.json in the user's
 // local application data folder.
 using System;
@@ -18,13 +18,9 @@ namespace Microsoft.Maui.Hosting
     public class MauiAppBuilder : IFontCollection
     {
         internal Func<Application> AppFactory;
-        internal readonly Dictionary<string, string> Fonts = new Dictionary<string, string>();
 
-        public IFontCollection AddFont(string filename, string alias = null)
-        {
-            Fonts[alias ?? filename] = filename;
-            return this;
-        }
+        /// <summary>No fonts are drawn here: the font is only accepted.</summary>
+        public IFontCollection AddFont(string filename, string alias = null) => this;
 
         public MauiApp Build() => new MauiApp(AppFactory);
     }
@@ -67,10 +63,54 @@ namespace Microsoft.Maui.Controls.Hosting
 
 namespace Microsoft.Maui.ApplicationModel
 {
+    using System.Collections.Concurrent;
+    using System.Threading;
+    using System.Threading.Tasks;
+
+    /// <summary>
+    /// The app's UI thread: one thread that runs the queued actions in turn, with a SynchronizationContext
+    /// so that an awaiting event handler goes on on it, as on the phone.
+    /// </summary>
     public static class MainThread
     {
-        /// <summary>The stand-in has no UI thread: the action runs at once, on the calling thread.</summary>
-        public static void BeginInvokeOnMainThread(Action action) => action();
+        static readonly BlockingCollection<Action> Queue = new BlockingCollection<Action>();
+        static readonly Thread Thread = StartThread();
+
+        static Thread StartThread()
+        {
+            var thread = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
+                foreach (var action in Queue.GetConsumingEnumerable()) action();
+            }) { IsBackground = true, Name = "MainThread" };
+            thread.Start();
+            return thread;
+        }
+
+        public static bool IsMainThread => Thread.CurrentThread == Thread;
+
+        public static void BeginInvokeOnMainThread(Action action)
+        {
+            if (IsMainThread) action();
+            else Queue.Add(action);
+        }
+
+        public static Task InvokeOnMainThreadAsync(Action action)
+        {
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            BeginInvokeOnMainThread(() =>
+            {
+                try { action(); done.SetResult(true); }
+                catch (Exception e) { done.SetException(e); }
+            });
+            return done.Task;
+        }
+
+        sealed class MainThreadContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => Queue.Add(() => d(state));
+            public override void Send(SendOrPostCallback d, object state) => InvokeOnMainThreadAsync(() => d(state)).Wait();
+        }
     }
 }
 

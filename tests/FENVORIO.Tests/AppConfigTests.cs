@@ -4,7 +4,7 @@ public class AppConfigTests
 {
     internal static AppConfig OpenFromFirstPage(AppSession s)
     {
-        s.FirstPage.ToolbarItems.Single().Tap();
+        AppSession.Ui(() => s.FirstPage.ToolbarItems.Single().Tap());
         return (AppConfig)s.Nav.CurrentPage;
     }
 
@@ -14,13 +14,13 @@ public class AppConfigTests
         using var s = new AppSession();
         var page = OpenFromFirstPage(s);
 
-        page.FindByName<Editor>("conf_RefreshInterval").Text = "30";
-        page.FindByName<Editor>("conf_RefreshLocalInterval").Text = "5";
-        page.FindByName<Editor>("conf_SerialNo").Text = "SAVED-7";
-        page.FindByName<Editor>("conf_MainPageChartValuesCount").Text = "120";
-        page.FindByName<Editor>("conf_DetailChartDefaultDays").Text = "7";
-        page.FindByName<Editor>("conf_Port").Text = "16670";
-        AppSession.Find<Button>(page, b => b.Text == "Uložit konfiguraci aplikace").Tap();
+        AppSession.Ui(() => page.FindByName<Editor>("conf_RefreshInterval").Text = "30");
+        AppSession.Ui(() => page.FindByName<Editor>("conf_RefreshLocalInterval").Text = "5");
+        AppSession.Ui(() => page.FindByName<Editor>("conf_SerialNo").Text = "SAVED-7");
+        AppSession.Ui(() => page.FindByName<Editor>("conf_MainPageChartValuesCount").Text = "120");
+        AppSession.Ui(() => page.FindByName<Editor>("conf_DetailChartDefaultDays").Text = "7");
+        AppSession.Ui(() => page.FindByName<Editor>("conf_Port").Text = "16670");
+        AppSession.Ui(() => AppSession.Find<Button>(page, b => b.Text == "Uložit konfiguraci aplikace").Tap());
 
         Assert.Same(s.FirstPage, s.Nav.CurrentPage);
         GlobalVariables.confRefreshInterval = GlobalVariables.confRefreshLocalInterval = GlobalVariables.confMainPageChartValueCount = GlobalVariables.confDetailChartDays = 0;
@@ -43,7 +43,7 @@ public class AppConfigTests
         var page = OpenFromFirstPage(s);
         int mark = AppSession.Mark();
 
-        page.FindByName<Editor>("conf_RefreshInterval").Text = "deset";
+        AppSession.Ui(() => page.FindByName<Editor>("conf_RefreshInterval").Text = "deset");
 
         Assert.Contains("[ALERT] CHYBA: Při zadávání intervalu došlo k následující chybě", AppSession.Since(mark));
         Assert.Equal(60, GlobalVariables.confRefreshInterval);

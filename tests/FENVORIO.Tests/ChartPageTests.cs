@@ -6,7 +6,7 @@ public class ChartPageTests
 {
     internal static ChartPage OpenFromFirstPage(AppSession s)
     {
-        AppSession.Find<Button>(s.FirstPage, b => b.Text == "Zobrazit detailní GRAF").Tap();
+        AppSession.Ui(() => AppSession.Find<Button>(s.FirstPage, b => b.Text == "Zobrazit detailní GRAF").Tap());
         return (ChartPage)((NavigationPage)s.Nav.CurrentPage).CurrentPage;
     }
 

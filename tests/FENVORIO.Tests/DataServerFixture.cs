@@ -1,4 +1,4 @@
-using System.Globalization;
+using MySqlConnector;
 using Microsoft.AspNetCore.Builder;
 
 namespace FENVORIO.Tests;
@@ -25,14 +25,21 @@ public sealed class DataServerFixture : IAsyncLifetime
     /// <summary>A serial number of its own for each test run.</summary>
     public static string NewSerial(string prefix) => $"{prefix}-{Guid.NewGuid().ToString("N")[..8]}";
 
-    /// <summary>Inserts a history record through the app's own SQL path.</summary>
+    /// <summary>Inserts a history record into the MariaDB that the data server queries.</summary>
     public static async Task Insert(string sn, DateTime at, float t1, float t2 = 4.5f, float min = 18, float max = 26, int heat = 1, int cool = 0, int door = 0, int total = 86400, int heatTime = 21600)
     {
-        string F(float v) => v.ToString(CultureInfo.InvariantCulture);
-        string D(DateTime d) => CommonFunc.SqlDateTimeFromDt(d);
-        var sql = $"INSERT INTO `utms_history` VALUES (NULL,'{D(at)}',{F(min)},{F(max)},{F(t1)},{F(t2)},{F(t1 - 2)},{F(t1 + 2)},'{D(at.AddHours(-3))}','{D(at.AddHours(-2))}'," +
-                  $"{F(t2 - 1)},{F(t2 + 1)},'{D(at.AddHours(-5))}','{D(at.AddHours(-4))}',{heat},{cool},{total},{heatTime},3600,'{sn}',{door})";
-        Assert.True(await SQL_Interface.Async_SQL_GetQueryAnswer(sql), SQL_Interface.LastResponse());
+        var connection = new MySqlConnectionStringBuilder
+        {
+            Server = Properties.Resources.SQL_ServerHostName, Database = Properties.Resources.SQL_DatabaseName,
+            UserID = Properties.Resources.SQL_UserName, Password = Properties.Resources.SQL_UserNamePassword,
+        };
+        await using var db = new MySqlConnection(connection.ConnectionString);
+        await db.OpenAsync();
+        await using var insert = new MySqlCommand("INSERT INTO `utms_history` VALUES (NULL,@at,@min,@max,@t1,@t2,@t1-2,@t1+2,@at-INTERVAL 3 HOUR,@at-INTERVAL 2 HOUR," +
+            "@t2-1,@t2+1,@at-INTERVAL 5 HOUR,@at-INTERVAL 4 HOUR,@heat,@cool,@total,@heatTime,3600,@sn,@door)", db);
+        foreach (var (name, value) in new (string, object)[] { ("at", at), ("min", min), ("max", max), ("t1", t1), ("t2", t2), ("heat", heat), ("cool", cool), ("total", total), ("heatTime", heatTime), ("sn", sn), ("door", door) })
+            insert.Parameters.AddWithValue(name, value);
+        await insert.ExecuteNonQueryAsync();
     }
 }
 

@@ -34,7 +34,7 @@ public class DataServerTests(DataServerFixture server)
 
         GlobalVariables.confRefreshInterval = 600;
         await DataServerFixture.Insert(sn, Now.AddMinutes(-10), t1: 23.5f);
-        AppSession.Find<Button>(page, b => b.Text == null).Tap(); // the refresh button: its text is bound
+        AppSession.Ui(() => AppSession.Find<Button>(page, b => b.Text == null).Tap()); // the refresh button: its text is bound
         AppSession.WaitFor(() => page.TextTemperature1 == "23,5°C", "refresh by the button");
     }
 
@@ -65,19 +65,19 @@ public class DataServerTests(DataServerFixture server)
         Assert.False(refresh.IsVisible);
         Thread.Sleep(300); // the page takes the pickers' changes once the chart is drawn
 
-        chart.FindByName<DatePicker>("DateFrom").Date = Now.AddDays(-6);
+        AppSession.Ui(() => chart.FindByName<DatePicker>("DateFrom").Date = Now.AddDays(-6));
         Assert.True(refresh.IsVisible);
-        refresh.Tap();
+        AppSession.Ui(refresh.Tap);
         AppSession.WaitFor(() => chart.TextChartTitle == "V grafu je zobrazeno 3 hodnot.", "picked range");
         var door = chart.DetailChartItems.Single(d => d.TempIn == 1);
         Assert.Equal((true, true, false), (door.DoorOpened, door.HeatIsOn, door.CoolIsOn));
         Thread.Sleep(300);
-        chart.FindByName<TimePicker>("TimeTo").Time = new TimeSpan(23, 59, 0);
+        AppSession.Ui(() => chart.FindByName<TimePicker>("TimeTo").Time = new TimeSpan(23, 59, 0));
         Assert.True(refresh.IsVisible);
 
-        chart.FindByName<CheckBox>("CheckForAllData").IsChecked = true;
+        AppSession.Ui(() => chart.FindByName<CheckBox>("CheckForAllData").IsChecked = true);
         Assert.True(refresh.IsVisible);
-        refresh.Tap();
+        AppSession.Ui(refresh.Tap);
         AppSession.WaitFor(() => chart.TextChartTitle == "V grafu je zobrazeno 4 hodnot.", "all data");
         Assert.Equal(Now.AddDays(-10).Date, chart.FindByName<DatePicker>("DateFrom").Date);
         Assert.Equal(Now.AddDays(-10).TimeOfDay, chart.FindByName<TimePicker>("TimeFrom").Time);
@@ -114,7 +114,7 @@ public class DataServerTests(DataServerFixture server)
         var url = "http://127.0.0.1:5080/upload";
 
         Assert.False(await WebClient.UploadFileAsync(new byte[] { 1, 2, 3 }, name, Properties.Resources.SQL_UserName, "wrong", url));
-        Assert.Contains("[ALERT] UPLOAD ERROR: ERROR: Wrong user name or password.\n\nThe file was not stored.", s.Output);
+        AppSession.WaitFor(() => s.Output.Contains("[ALERT] UPLOAD ERROR: ERROR: Wrong user name or password.\n\nThe file was not stored."), "error alert");
         Assert.False(File.Exists(Path.Combine(server.UploadDir, name)));
 
         Assert.True(await WebClient.UploadFileAsync(new byte[] { 1, 2, 3 }, "/sdcard/" + name, Properties.Resources.SQL_UserName, Properties.Resources.SQL_UserNamePassword, url));

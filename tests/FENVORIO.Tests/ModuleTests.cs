@@ -17,16 +17,16 @@ public class ModuleTests(ModuleFixture module) : IClassFixture<ModuleFixture>
     static AppSession Connect(string sn = "M-42", string answers = "", int refreshLocal = 10)
     {
         var s = new AppSession(serialNumber: sn, port: ModuleFixture.Port, answers: answers, refreshLocal: refreshLocal);
-        AppSession.WaitFor(() => s.Output.Contains("Process UDP UTMS Response: RES STTS"), "module status");
+        AppSession.WaitFor(() => s.FirstPage.TextDoorStatus == "OPEN", "module status, whose door comes last");
         return s;
     }
 
     /// <summary>Opens AppConfig from FirstPage's toolbar and waits for the module's configuration.</summary>
     static AppConfig OpenSettings(AppSession s)
     {
-        int mark = AppSession.Mark();
+        GlobalVariables.confLocalSerialNumber = "";
         var config = AppConfigTests.OpenFromFirstPage(s);
-        AppSession.WaitFor(() => AppSession.Since(mark).Contains("Config Response: RES CONF"), "RES CONF");
+        AppSession.WaitFor(() => config.FindByName<Editor>("conf_ModuleSN").Text == "M-42", "RES CONF, whose serial number comes last");
         return config;
     }
 
@@ -38,10 +38,10 @@ public class ModuleTests(ModuleFixture module) : IClassFixture<ModuleFixture>
 
         Assert.True(GlobalVariables.connectedToLocalModule);
         Assert.Equal("Propojeno přímo s modulem. SN[M-42]\nIP:127.0.0.1", page.TextDispValueSource);
-        AppSession.WaitFor(() => page.TextTemperature1 == "16,5°C", "T1 from the module");
+        Assert.Equal("16,5°C", page.TextTemperature1);
         Assert.Equal("3,5°C", page.TextTemperature2);
         Assert.Equal("min 18 °C - max 26 °C", page.MinSetTemperature);
-        Assert.Equal(("ON", "OFF", "OPEN"), (page.TextRele1Status, page.TextRele2Status, page.TextDoorStatus));
+        Assert.Equal(("ON", "OFF"), (page.TextRele1Status, page.TextRele2Status));
         Assert.Equal("max = 16,5°C", page.TextTemp1Max);
         Assert.DoesNotContain("[ALERT]", s.Output);
 
@@ -77,32 +77,31 @@ public class ModuleTests(ModuleFixture module) : IClassFixture<ModuleFixture>
         using var s = Connect();
         var config = OpenSettings(s);
         var minTemp = config.FindByName<Editor>("conf_TargetMinTemp");
-        Assert.Equal("M-42", config.FindByName<Editor>("conf_ModuleSN").Text);
         Assert.Equal(new[] { "18", "26", "60", "120", "30", "180", "127.0.0.1", "6670", "60" },
             new[] { "conf_TargetMinTemp", "conf_TargetMaxTemp", "conf_MinRunTime", "conf_MinRunTime2", "conf_MinStopTime", "conf_MinStopTime2", "conf_UdpInfoIP", "conf_UdpInfoPort", "conf_UdpInfoTimer" }
                 .Select(n => config.FindByName<Editor>(n).Text));
         Assert.True(config.FindByName<Switch>("conf_InternalLed").IsToggled);
         Assert.False(config.IsEnabledButtMinTargetTemp);
 
-        minTemp.Text = "dvacet";
+        AppSession.Ui(() => minTemp.Text = "dvacet");
         Assert.False(config.IsEnabledButtMinTargetTemp);
-        config.FindByName<Editor>("conf_UdpInfoIP").Text = "127.0.0.256";
+        AppSession.Ui(() => config.FindByName<Editor>("conf_UdpInfoIP").Text = "127.0.0.256");
         Assert.False(config.IsEnabledButtUdpInfoIp);
-        config.FindByName<Editor>("conf_UdpInfoIP").Text = "127.0.0.2";
+        AppSession.Ui(() => config.FindByName<Editor>("conf_UdpInfoIP").Text = "127.0.0.2");
         Assert.True(config.IsEnabledButtUdpInfoIp);
 
-        minTemp.Text = "19.5";
+        AppSession.Ui(() => minTemp.Text = "19.5");
         Assert.True(config.IsEnabledButtMinTargetTemp);
-        config.FindByName<Button>("buttSaveMinTargetTemp").Tap();
+        AppSession.Ui(() => config.FindByName<Button>("buttSaveMinTargetTemp").Tap());
         AppSession.WaitFor(() => !config.IsEnabledButtMinTargetTemp, "ACQ TMPH");
         Assert.Contains("Minimální teplota: 19.5°C", s.Output);
 
-        s.Nav.PopAsync();
+        AppSession.Ui(() => s.Nav.PopAsync());
         AppSession.WaitFor(() => GlobalVariables.connectedToLocalModule, "FirstPage connected again");
         config = OpenSettings(s);
         Assert.Equal("19.5", config.FindByName<Editor>("conf_TargetMinTemp").Text);
-        config.FindByName<Editor>("conf_TargetMinTemp").Text = "18";
-        config.FindByName<Button>("buttSaveMinTargetTemp").Tap();
+        AppSession.Ui(() => config.FindByName<Editor>("conf_TargetMinTemp").Text = "18");
+        AppSession.Ui(() => config.FindByName<Button>("buttSaveMinTargetTemp").Tap());
         AppSession.WaitFor(() => !config.IsEnabledButtMinTargetTemp, "ACQ TMPH back to 18");
     }
 
@@ -119,7 +118,7 @@ public class ModuleTests(ModuleFixture module) : IClassFixture<ModuleFixture>
         };
         foreach (var (button, alert) in alerts)
         {
-            AppSession.Find<Button>(config, b => b.Text == button).Tap();
+            AppSession.Ui(() => AppSession.Find<Button>(config, b => b.Text == button).Tap());
             AppSession.WaitFor(() => s.Output.Contains(alert), alert);
         }
     }
@@ -132,9 +131,13 @@ public class ModuleTests(ModuleFixture module) : IClassFixture<ModuleFixture>
         foreach (var (button, command) in new[] { ("Restartovat modul", "APP RSTR"), ("Restartovat modul v režimu konfigurace", "APP RSTC") })
         {
             var restart = AppSession.Find<Button>(config, b => b.Text == button);
-            restart.Tap();
+            int mark = AppSession.Mark();
+            AppSession.Ui(restart.Tap);
+            AppSession.WaitFor(() => AppSession.Since(mark).Contains("[ALERT] answer: NE"), "answer NE");
+            Thread.Sleep(200);
             Assert.DoesNotContain($"UDP_Send s parametrem ({command})", s.Output);
-            restart.Tap();
+            AppSession.Ui(restart.Tap);
+            AppSession.WaitFor(() => AppSession.Since(mark).Contains("[ALERT] answer: OK"), "answer OK");
             AppSession.WaitFor(() => s.Output.Contains($"UDP_Send s parametrem ({command})"), command);
         }
     }
@@ -142,7 +145,7 @@ public class ModuleTests(ModuleFixture module) : IClassFixture<ModuleFixture>
     [Fact]
     public async Task UdpKomunikaceSendsListensAndFlagsNewResponse()
     {
-        UDP_Komunikace.Init_UDP_Komunikace("127.0.0.1", ModuleFixture.Port);
+        UDP_Komunikace.Init_UDP_Komunikace("127.0.0.1", module.Module.Port);
         Assert.True(UDP_Komunikace.IsConnected());
         Assert.True(await UDP_Komunikace.UDP_Send("WHO AREU"));
 

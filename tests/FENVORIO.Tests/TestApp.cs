@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Text;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Storage;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -27,9 +28,9 @@ sealed class AppSession : IDisposable
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("cs-CZ"); // as on a Czech phone
     }
 
-    public App App { get; }
-    public NavigationPage Nav { get; }
-    public FirstPage FirstPage { get; }
+    public App App { get; private set; }
+    public NavigationPage Nav { get; private set; }
+    public FirstPage FirstPage { get; private set; }
     readonly int _mark;
 
     public AppSession(string serialNumber = "000", int port = NoModulePort, string answers = "", int refresh = 600, int refreshLocal = 10, int chartCount = 500, int detailDays = 3)
@@ -43,11 +44,17 @@ sealed class AppSession : IDisposable
         Preferences.Set("ConfDetailChartDays", detailDays);
         Console.SetIn(new StringReader(answers));
         _mark = Mark();
-        App = (App)MauiProgram.CreateMauiApp().CreateApplication();
-        Nav = (NavigationPage)App.MainPage;
-        FirstPage = (FirstPage)Nav.CurrentPage;
-        Nav.SendAppearing();
+        Ui(() =>
+        {
+            App = (App)MauiProgram.CreateMauiApp().CreateApplication();
+            Nav = (NavigationPage)App.MainPage;
+            FirstPage = (FirstPage)Nav.CurrentPage;
+            Nav.SendAppearing();
+        });
     }
+
+    /// <summary>Does what a user does, on the app's main thread.</summary>
+    public static void Ui(Action action) => MainThread.InvokeOnMainThreadAsync(action).GetAwaiter().GetResult();
 
     /// <summary>What the app printed since this session started.</summary>
     public string Output => Since(_mark);
@@ -65,7 +72,7 @@ sealed class AppSession : IDisposable
 
     public static T Find<T>(Page page, Func<T, bool> match) where T : Element => page.Elements.OfType<T>().Single(match);
 
-    public void Dispose() => Nav.SendDisappearing();
+    public void Dispose() => Ui(Nav.SendDisappearing);
 
     /// <summary>Keeps what the app prints; it takes no lock but the log's own, so it cannot deadlock with the console.</summary>
     sealed class LogWriter : TextWriter
