@@ -14,7 +14,8 @@ public class DataServerTests(DataServerFixture server)
 
         using var s = new AppSession(serialNumber: sn, refresh: 2);
         var page = s.FirstPage;
-        AppSession.WaitFor(() => page.TextTemperature1 == "21,5°C", "newest record");
+        AppSession.WaitFor(() => page.TextDoorStatus == "OPEN", "newest record, whose door comes last");
+        Assert.Equal("21,5°C", page.TextTemperature1);
         Assert.Equal(Now.AddHours(-1).ToString(), page.TextLastDateTime);
         Assert.Equal("min 18 °C - max 26 °C", page.MinSetTemperature);
         Assert.Equal("3,25°C", page.TextTemperature2);
@@ -27,7 +28,6 @@ public class DataServerTests(DataServerFixture server)
         Assert.Equal(("ON", "OFF"), (page.TextRele1Status, page.TextRele2Status));
         Assert.Equal("Celková doba běhu\n1 den 0h 0min 0s", page.TextTotalRunTime);
         Assert.Equal("Zapnuto 25,00 % celkové doby.", page.TextRele1PercentRunTime);
-        Assert.Equal("OPEN", page.TextDoorStatus);
 
         await DataServerFixture.Insert(sn, Now.AddMinutes(-30), t1: 22.5f);
         AppSession.WaitFor(() => page.TextTemperature1 == "22,5°C", "refresh by the timer");

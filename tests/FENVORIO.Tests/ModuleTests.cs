@@ -94,7 +94,7 @@ public class ModuleTests(ModuleFixture module) : IClassFixture<ModuleFixture>
         Assert.True(config.IsEnabledButtMinTargetTemp);
         AppSession.Ui(() => config.FindByName<Button>("buttSaveMinTargetTemp").Tap());
         AppSession.WaitFor(() => !config.IsEnabledButtMinTargetTemp, "ACQ TMPH");
-        Assert.Contains("Minimální teplota: 19.5°C", s.Output);
+        AppSession.WaitFor(() => s.Output.Contains("Minimální teplota: 19.5°C"), "saved value shown");
 
         AppSession.Ui(() => s.Nav.PopAsync());
         AppSession.WaitFor(() => GlobalVariables.connectedToLocalModule, "FirstPage connected again");
