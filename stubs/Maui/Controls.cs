@@ -1,5 +1,5 @@
-// Stand-in for .NET MAUI's Microsoft.Maui.Controls (stubs/Maui): only the members that FENVORIO calls,
-// with no layout, drawing or binding engine. Each control keeps its value and raises its event when the
+// Stand-in for .NET MAUI's Microsoft.Maui.Controls (stubs/Maui): only the members that FENVORIO, its XAML
+// (see XamlGenerator), the stand-in host and the tests call, with no layout, drawing or binding engine. Each control keeps its value and raises its event when the
 // value really changes; pages raise Appearing/Disappearing as a NavigationPage shows and hides them.
 // DisplayAlert writes the alert to standard output; the two-button form reads the answer as one line
 // from standard input. A page's OnPropertyChanged writes the property's new value to standard output.
