@@ -57,7 +57,7 @@ public class ModuleTests(ModuleFixture module) : IClassFixture<ModuleFixture>
 
         Assert.Contains("[ALERT] UPOZORNĚNÍ: Sériové číslo přímo připojeního modulu je jiné", s.Output);
         Assert.Equal(expected, GlobalVariables.confSerialNumber);
-        Assert.Equal(answer == "ANO" ? "M-42" : "OLD-1", Preferences.Get("ConfSerialNumber", ""));
+        Assert.Equal(expected, Preferences.Get("ConfSerialNumber", ""));
     }
 
     [Fact]
