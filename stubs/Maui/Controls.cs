@@ -2,7 +2,8 @@
 // (see XamlGenerator), the stand-in host and the tests call, with no layout, drawing or binding engine. Each control keeps its value and raises its event when the
 // value really changes; pages raise Appearing/Disappearing as a NavigationPage shows and hides them.
 // DisplayAlert writes the alert to standard output; the two-button form reads the answer as one line
-// from standard input. A page's OnPropertyChanged writes the property's new value to standard output.
+// from standard input, or is handed it by a host that reads standard input itself. A page's
+// OnPropertyChanged writes the property's new value to standard output.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -80,13 +81,29 @@ namespace Microsoft.Maui.Controls
             return Task.CompletedTask;
         }
 
+        static TaskCompletionSource<string> _question;
+
+        /// <summary>Set by a host that reads standard input itself (stubs/MauiHost): it hands a waiting question its line through Answer.</summary>
+        public static bool HostReadsInput { get; set; }
+
+        /// <summary>Gives the waiting question its answer; false when no question waits.</summary>
+        public static bool Answer(string line)
+        {
+            var question = System.Threading.Interlocked.Exchange(ref _question, null);
+            question?.SetResult(line);
+            return question != null;
+        }
+
         /// <summary>The user's answer is one line of standard input, read without holding up the main thread.</summary>
         public Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
         {
+            bool hosted = HostReadsInput;
+            var question = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+            if (hosted) _question = question;
             Console.WriteLine($"[ALERT] {title}: {message} [{accept}/{cancel}]");
-            return Task.Run(() =>
+            return Task.Run(async () =>
             {
-                var answer = Console.In.ReadLine();
+                var answer = hosted ? await question.Task : Console.In.ReadLine();
                 bool accepted = answer != null && string.Equals(answer.Trim(), accept, StringComparison.OrdinalIgnoreCase);
                 Console.WriteLine($"[ALERT] answer: {(accepted ? accept : cancel)}");
                 return accepted;
