@@ -1,6 +1,6 @@
 // Stand-in for .NET MAUI's Microsoft.Maui.Controls (stubs/Maui): only the members that FENVORIO, its XAML
-// (see XamlGenerator), the stand-in host and the tests call, with no layout, drawing or binding engine. Each control keeps its value and raises its event when the
-// value really changes; pages raise Appearing/Disappearing as a NavigationPage shows and hides them.
+// (see XamlGenerator), the stand-in host and the tests call, with no layout or drawing. Each control keeps its value and raises its event when the
+// value really changes; the XAML's bindings are set from the page's properties; pages raise Appearing/Disappearing as a NavigationPage shows and hides them.
 // DisplayAlert writes the alert to standard output; the two-button form reads the answer as one line
 // from standard input, or is handed it by a host that reads standard input itself. A page's
 // OnPropertyChanged writes the property's new value to standard output.
@@ -18,7 +18,39 @@ namespace Microsoft.Maui.Controls
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public object BindingContext { get; set; }
+        object _bindingContext;
+        readonly List<(string Path, Action<object> Set)> _bindings = new List<(string, Action<object>)>();
+
+        /// <summary>Setting it sets each binding from its property, and again each time it raises PropertyChanged for it.</summary>
+        public object BindingContext
+        {
+            get => _bindingContext;
+            set
+            {
+                if (_bindingContext is INotifyPropertyChanged old) old.PropertyChanged -= BindingContextChanged;
+                _bindingContext = value;
+                if (value is INotifyPropertyChanged source) source.PropertyChanged += BindingContextChanged;
+                foreach (var binding in _bindings) Apply(binding);
+            }
+        }
+
+        /// <summary>Binds an element's property (set) to the binding context's property path, as the XAML's {Binding path} does.</summary>
+        public void Bind(string path, Action<object> set)
+        {
+            _bindings.Add((path, set));
+            if (_bindingContext != null) Apply((path, set));
+        }
+
+        void BindingContextChanged(object sender, PropertyChangedEventArgs e)
+        {
+            foreach (var binding in _bindings.Where(b => b.Path == e.PropertyName)) Apply(binding);
+        }
+
+        void Apply((string Path, Action<object> Set) binding)
+        {
+            var property = _bindingContext?.GetType().GetProperty(binding.Path);
+            if (property != null) binding.Set(property.GetValue(_bindingContext));
+        }
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
@@ -30,17 +62,28 @@ namespace Microsoft.Maui.Controls
     {
         /// <summary>The element's x:Name, as MAUI's XAML sets it.</summary>
         public string StyleId { get; set; }
+        public Element Parent { get; set; }
     }
 
     public class VisualElement : Element
     {
+        bool _isEnabled = true;
+
         public bool IsVisible { get; set; } = true;
+        /// <summary>False where its own IsEnabled or an enclosing element's is false, as MAUI passes it down.</summary>
+        public bool IsEnabled
+        {
+            get => _isEnabled && (Parent as VisualElement)?.IsEnabled != false;
+            set => _isEnabled = value;
+        }
         public event EventHandler Loaded;
 
         internal void SendLoaded() => Loaded?.Invoke(this, EventArgs.Empty);
     }
 
     public class View : VisualElement { }
+
+    public class StackLayout : View { }
 
     public interface INavigation
     {
@@ -182,10 +225,10 @@ namespace Microsoft.Maui.Controls
         public event EventHandler Pressed;
         public event EventHandler Clicked;
 
-        /// <summary>A user's tap: Pressed, then Clicked; nothing when the button is hidden.</summary>
+        /// <summary>A user's tap: Pressed, then Clicked; nothing when the button is hidden or disabled.</summary>
         public void Tap()
         {
-            if (!IsVisible) return;
+            if (!IsVisible || !IsEnabled) return;
             Pressed?.Invoke(this, EventArgs.Empty);
             Clicked?.Invoke(this, EventArgs.Empty);
         }

@@ -3,8 +3,8 @@
 // MAUI app, creates the App through it and shows App.MainPage (FirstPage appears). Then it reads standard
 // input one line at a time and acts on the shown page on the main thread, as a touch does: an empty line
 // lists the elements a user can act on, numbered; `N` taps element N or flips it; `N value` types the value
-// into it (an editor's whole text, a date d.M.yyyy, a time H:mm, a slider's or stepper's value); `back` pops
-// the shown page. While a question waits, the next line is its answer. It runs until stopped (Ctrl+C).
+// into it (an editor's whole text, a date d.M.yyyy, a time H:mm, a slider's or stepper's value), unless it is
+// hidden or disabled; `back` pops the shown page. While a question waits, the next line is its answer. It runs until stopped (Ctrl+C).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -65,7 +65,7 @@ bool Back()
 bool Use(Element element, string value)
 {
     var invariant = CultureInfo.InvariantCulture;
-    if (element is VisualElement { IsVisible: false }) return true;
+    if (element is VisualElement { IsVisible: false } or VisualElement { IsEnabled: false }) return true;
     switch (element)
     {
         case Button button when value == null: button.Tap(); return true;
@@ -93,5 +93,5 @@ string Describe(Element element)
         RangeView range => range.Value,
         _ => null,
     };
-    return $"{element.GetType().Name} {name}{(value == null ? "" : $" = {value}")}{(element is VisualElement { IsVisible: false } ? " (hidden)" : "")}";
+    return $"{element.GetType().Name} {name}{(value == null ? "" : $" = {value}")}{(element is VisualElement { IsVisible: false } ? " (hidden)" : "")}{(element is VisualElement { IsEnabled: false } ? " (disabled)" : "")}";
 }

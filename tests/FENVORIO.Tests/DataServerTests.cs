@@ -34,7 +34,7 @@ public class DataServerTests(DataServerFixture server)
 
         GlobalVariables.confRefreshInterval = 600;
         await DataServerFixture.Insert(sn, Now.AddMinutes(-10), t1: 23.5f);
-        AppSession.Ui(() => AppSession.Find<Button>(page, b => b.Text == null).Tap()); // the refresh button: its text is bound
+        AppSession.Ui(() => AppSession.Find<Button>(page, b => b.Text.StartsWith("Aktualizovat")).Tap()); // the refresh button, by its bound text
         AppSession.WaitFor(() => page.TextTemperature1 == "23,5°C", "refresh by the button");
     }
 

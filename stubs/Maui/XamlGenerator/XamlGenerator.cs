@@ -1,8 +1,10 @@
 // Stand-in for MAUI's XAML compiler (stubs/Maui): a source generator that reads each page's .xaml
 // (given as AdditionalFiles) and writes its InitializeComponent and x:Name fields. It creates every
-// element that has an x:Name or an event handler, with its literal attribute values, attaches the
-// handlers and lists it in Page.Elements. Bindings, styles, resources and layout are not applied.
+// element that has an x:Name, an event handler or a bound IsEnabled, with its literal attribute values and
+// its parent among them, binds each {Binding Name} to the page's property Name, attaches the handlers and
+// lists it in Page.Elements. Styles, resources and layout are not applied.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -45,6 +47,7 @@ namespace Maui.XamlGenerator
             if (self != null) SetMembers("this", self, root, body);
 
             int counter = 0;
+            var created = new Dictionary<XElement, string>();
             foreach (var element in root.Descendants())
             {
                 if (element.Name.LocalName.Contains(".")) continue;
@@ -52,7 +55,8 @@ namespace Maui.XamlGenerator
                 var typeName = TypeName(element.Name);
                 var type = typeName == null ? null : compilation.GetTypeByMetadataName(typeName);
                 bool hasEvent = type != null && element.Attributes().Any(a => FindEvent(type, a.Name.LocalName) != null);
-                if (name == null && !hasEvent) continue;
+                bool bindsEnabled = ((string)element.Attribute("IsEnabled"))?.StartsWith("{Binding") == true;
+                if (name == null && !hasEvent && !bindsEnabled) continue;
                 if (type == null)
                 {
                     spc.ReportDiagnostic(Diagnostic.Create(UnknownType, Location.None, typeName ?? element.Name.ToString(), name ?? cls));
@@ -66,6 +70,9 @@ namespace Maui.XamlGenerator
                     body.AppendLine($"            {v}.StyleId = \"{name}\";");
                     body.AppendLine($"            {name} = {v};");
                 }
+                created[element] = v;
+                var parent = element.Ancestors().FirstOrDefault(created.ContainsKey);
+                if (parent != null) body.AppendLine($"            {v}.Parent = {created[parent]};");
                 SetMembers(v, type, element, body);
                 body.AppendLine($"            this.Elements.Add({v});");
                 if (element.Parent != null && element.Parent.Name.LocalName.EndsWith(".ToolbarItems"))
@@ -90,14 +97,20 @@ namespace Maui.XamlGenerator
             return null;
         }
 
-        /// <summary>Writes the literal property values first, then attaches the event handlers.</summary>
+        /// <summary>Writes the literal property values and the bindings first, then attaches the event handlers.</summary>
         static void SetMembers(string target, INamedTypeSymbol type, XElement element, StringBuilder body)
         {
             var attributes = element.Attributes().Where(a => a.Name.Namespace == XNamespace.None && !a.Name.LocalName.Contains(".")).ToList();
             foreach (var a in attributes)
             {
-                if (a.Value.StartsWith("{")) continue;
                 var property = FindProperty(type, a.Name.LocalName);
+                if (a.Value.StartsWith("{Binding ") && property != null)
+                {
+                    var path = a.Value.Substring(9).TrimEnd('}').Trim();
+                    var cast = property.Type.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat);
+                    body.AppendLine($"            this.Bind(\"{path}\", value => {target}.{property.Name} = ({cast})value);");
+                }
+                if (a.Value.StartsWith("{")) continue;
                 var literal = property == null ? null : Literal(property.Type, a.Value);
                 if (literal != null) body.AppendLine($"            {target}.{property.Name} = {literal};");
             }
