@@ -606,7 +606,7 @@ public partial class FirstPage : ContentPage
                     if (sLine.StartsWith("Selected record(s):Fields count"))
                     {
                         sLine = sLine.Substring(sLine.IndexOf("count") + 6);
-                        Int16 indx = Convert.ToInt16(sLine.Split(':')[0]);
+                        Int32 indx = Convert.ToInt32(sLine.Split(':')[0]);
                     }
                     if (sLine.StartsWith("RECORD"))
                     {
@@ -719,7 +719,7 @@ public partial class FirstPage : ContentPage
 
 
                 case "RES STTS":
-                    if (recText.GetUpperBound(0) > 21)
+                    if (recText.GetUpperBound(0) > 23)
                     {
                         DateTime dtI = DateTime.Now;
 
@@ -782,7 +782,7 @@ public partial class FirstPage : ContentPage
 
         _timer = new System.Threading.Timer(TimerElapsed, null, 0, 1000);
 
-        _utmsModule = new UdpToModule(GlobalVariables.confIP, Convert.ToInt16(GlobalVariables.confPort));
+        _utmsModule = new UdpToModule(GlobalVariables.confIP, Convert.ToInt32(GlobalVariables.confPort));
         _utmsModule.UdpJustReceived += UtmsModule_UdpJustReceived;
         
         RefreshAfterAppearing();

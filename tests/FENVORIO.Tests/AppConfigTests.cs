@@ -48,4 +48,21 @@ public class AppConfigTests
         Assert.Contains("[ALERT] CHYBA: Při zadávání intervalu došlo k následující chybě", AppSession.Since(mark));
         Assert.Equal(60, GlobalVariables.confRefreshInterval);
     }
+
+    [Fact]
+    public void PortIsTakenOnlyAsNumberAndPagesOpenWithAnyPort()
+    {
+        using var s = new AppSession();
+        var page = OpenFromFirstPage(s);
+        int mark = AppSession.Mark();
+
+        AppSession.Ui(() => page.FindByName<Editor>("conf_Port").Text = "abc");
+        Assert.Contains("[ALERT] CHYBA: Při zadávání hodnoty došlo k následující chybě", AppSession.Since(mark));
+        Assert.Equal(AppSession.NoModulePort.ToString(), GlobalVariables.confPort);
+
+        AppSession.Ui(() => page.FindByName<Editor>("conf_Port").Text = "40000"); // above Int16's maximum
+        AppSession.Ui(() => AppSession.Find<Button>(page, b => b.Text == "Uložit konfiguraci aplikace").Tap());
+        Assert.Same(s.FirstPage, s.Nav.CurrentPage);
+        Assert.IsType<AppConfig>(OpenFromFirstPage(s));
+    }
 }

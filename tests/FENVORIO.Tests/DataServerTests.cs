@@ -52,6 +52,17 @@ public class DataServerTests(DataServerFixture server)
     }
 
     [Fact]
+    public async Task MainPageChartTakesMoreRecordsThanAnInt16Counts()
+    {
+        var sn = DataServerFixture.NewSerial("MANY");
+        await DataServerFixture.Insert(sn, Now, t1: 20, count: 32768);
+        using var s = new AppSession(serialNumber: sn, chartCount: 40000);
+        AppSession.WaitFor(() => s.FirstPage.ChartItems.Count == 32768 || s.Output.Contains("[ALERT]"), "all the records in the chart, or an error", 90000);
+        Assert.DoesNotContain("[ALERT]", s.Output);
+        Assert.Equal(32768, s.FirstPage.ChartItems.Count);
+    }
+
+    [Fact]
     public async Task DetailChartDefaultRangePickedRangeAndAllData()
     {
         var sn = DataServerFixture.NewSerial("DETAIL");

@@ -322,7 +322,7 @@ public partial class AppConfig : ContentPage
     {
         try
         {
-            GlobalVariables.confPort = e.NewTextValue;
+            GlobalVariables.confPort = Convert.ToInt32(e.NewTextValue, new CultureInfo("en-US")).ToString();
         }
         catch (Exception ex)
         {
