@@ -56,6 +56,7 @@ public partial class Number_Picker : ContentPage
 
         
 
+        if (StepperMin >= PickerStepper.Maximum) PickerStepper.Maximum = StepperMax;
         PickerStepper.Minimum  = StepperMin;
         PickerStepper.Maximum  = StepperMax;
         PickerSlider.Minimum = SliderMin;

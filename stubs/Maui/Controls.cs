@@ -339,9 +339,19 @@ namespace Microsoft.Maui.Controls
     /// <summary>Value kept between Minimum and Maximum; ValueChanged when it really changes.</summary>
     public class RangeView : View
     {
-        double _value;
-        public double Minimum { get; set; }
-        public double Maximum { get; set; } = 1;
+        double _value, _minimum, _maximum = 1;
+
+        /// <summary>A Stepper, as MAUI's, throws ArgumentException for a Minimum not below its Maximum (or a Maximum not above its Minimum).</summary>
+        public double Minimum
+        {
+            get => _minimum;
+            set => _minimum = this is Stepper && value >= _maximum ? throw new ArgumentException("Value was an invalid value for Minimum", nameof(value)) : value;
+        }
+        public double Maximum
+        {
+            get => _maximum;
+            set => _maximum = this is Stepper && value <= _minimum ? throw new ArgumentException("Value was an invalid value for Maximum", nameof(value)) : value;
+        }
         public event EventHandler<ValueChangedEventArgs> ValueChanged;
 
         public double Value

@@ -25,6 +25,14 @@ public class NumberPickerTests
     }
 
     [Fact]
+    public void RangeAboveStepperDefaultMaximumOpens()
+    {
+        var (picker, _, stepper, _) = Open(1000, 500, 5000);
+        Assert.Equal((500d, 5000d, 1000d), (stepper.Minimum, stepper.Maximum, stepper.Value));
+        Assert.Equal("1000", picker.FindByName<Label>("PickerValueLabel").Text);
+    }
+
+    [Fact]
     public void RangeFromZeroStaysLinear()
     {
         var (_, _, _, mode) = Open(5, 0, 100);
