@@ -145,6 +145,9 @@ public class ModuleTests(ModuleFixture module) : IClassFixture<ModuleFixture>
     [Fact]
     public async Task UdpKomunikaceSendsListensAndFlagsNewResponse()
     {
+        UDP_Komunikace.Init_UDP_Komunikace("::1", module.Module.Port); // an address its IPv4 client cannot connect to
+        Assert.False(UDP_Komunikace.IsConnected());
+
         UDP_Komunikace.Init_UDP_Komunikace("127.0.0.1", module.Module.Port);
         Assert.True(UDP_Komunikace.IsConnected());
         Assert.True(await UDP_Komunikace.UDP_Send("WHO AREU"));

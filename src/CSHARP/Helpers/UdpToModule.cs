@@ -318,7 +318,7 @@ namespace FENVORIO
                     Console.WriteLine("Client Starting ... Counter {0}", WaitCounter);
                     Task.Delay(100);
                 }
-                _IsConnected = true;
+                _IsConnected = _ClientStarted;
             }
             catch (Exception ex)
             {

@@ -62,7 +62,7 @@ namespace FENVORIO.UDP_toDelete
                     Console.WriteLine("Client Starting ... Counter {0}", WaitCounter);
                     Delay(100);
                 }
-                _IsConnected = true;
+                _IsConnected = _ClientStarted;
 
             }
             catch (Exception ex)
@@ -77,6 +77,7 @@ namespace FENVORIO.UDP_toDelete
         public static void Close()
         {
             _MyUdpClient.Close();
+            _IsConnected = false;
             Console.WriteLine("Probehlo: KONEC Klienta");
         }
 
