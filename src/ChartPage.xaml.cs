@@ -135,6 +135,7 @@ public partial class ChartPage : ContentPage
         }
         catch (Exception ex)
         {
+            flag_CheckChange = true;
             await CommonFunc.ShowAlert("CHYBA v RefreshAllChartData", ex.Message, "OK");
         }
     }
@@ -211,6 +212,7 @@ public partial class ChartPage : ContentPage
         }
         catch (Exception ex)
         {
+            flag_CheckChange = true;
             await CommonFunc.ShowAlert("CHYBA v RefreshChartData", ex.Message, "OK");
         }
     }
@@ -276,7 +278,7 @@ public partial class ChartPage : ContentPage
             X_Label = X_Label.Replace('.', ',');
             var Y_Label = X_Label.IndexOf(',') + accuracy + 1;
 
-            if (Y_Label < X_Label.Length)
+            if (X_Label.Contains(',') && Y_Label < X_Label.Length)
             {
                 arg.TrackballPointsInfo[i].Label = X_Label.Substring(0, Y_Label);
             }

@@ -94,7 +94,7 @@ namespace FENVORIO.Models
             int counter = 0;
             while (_isRunning)
             {
-                Task.Delay(10);
+                Task.Delay(10).Wait();
                 counter++;
             }
             return LastResponse();
