@@ -1,10 +1,10 @@
 #!/bin/bash
 # Part of the data-server stand-in (stubs/DataServer): installs MariaDB where it is missing, starts it
-# on 127.0.0.1, creates the database and user named in src/CSHARP/Properties/Resources.resx and loads
-# the schema src/CSHARP/Models/utms_history.sql. Run as root.
+# on 127.0.0.1, creates the database and user named in src/FENVORIO/Properties/Resources.resx and loads
+# the schema src/FENVORIO/Models/utms_history.sql. Run as root.
 set -euo pipefail
 root="$(cd "$(dirname "$0")/../.." && pwd)"
-resx="$root/src/CSHARP/Properties/Resources.resx"
+resx="$root/src/FENVORIO/Properties/Resources.resx"
 value() { sed -n "/<data name=\"$1\"/,/<\/data>/s:.*<value>\(.*\)</value>.*:\1:p" "$resx"; }
 db=$(value SQL_DatabaseName); user=$(value SQL_UserName); pass=$(value SQL_UserNamePassword)
 
@@ -24,5 +24,5 @@ CREATE USER IF NOT EXISTS '$user'@'127.0.0.1' IDENTIFIED BY '$pass';
 GRANT ALL ON \`$db\`.* TO '$user'@'localhost';
 GRANT ALL ON \`$db\`.* TO '$user'@'127.0.0.1';
 SQL
-mariadb "$db" < "$root/src/CSHARP/Models/utms_history.sql"
+mariadb "$db" < "$root/src/FENVORIO/Models/utms_history.sql"
 echo "MariaDB ready: database $db, user $user"
