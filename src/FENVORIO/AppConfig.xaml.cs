@@ -86,7 +86,7 @@ public partial class AppConfig : ContentPage
          if (_pageInitialized)
         {
             Console.WriteLine(e.NewTextValue);
-            IsEnabledButtMinRunTime = int.TryParse((string)e.NewTextValue, new CultureInfo("en-US"), out _);
+            IsEnabledButtMinRunTime = int.TryParse(e.NewTextValue, new CultureInfo("en-US"), out _);
         }
     }
 
@@ -107,7 +107,7 @@ public partial class AppConfig : ContentPage
         if (_pageInitialized)
         {
             Console.WriteLine(e.NewTextValue);
-            IsEnabledButtMinStopTime = int.TryParse((string)e.NewTextValue, new CultureInfo("en-US"), out _);
+            IsEnabledButtMinStopTime = int.TryParse(e.NewTextValue, new CultureInfo("en-US"), out _);
         }
     }
 
@@ -129,7 +129,7 @@ public partial class AppConfig : ContentPage
         if (_pageInitialized)
         {
             Console.WriteLine(e.NewTextValue);
-            IsEnabledButtMinRunTime2 = int.TryParse((string)e.NewTextValue, new CultureInfo("en-US"), out _);
+            IsEnabledButtMinRunTime2 = int.TryParse(e.NewTextValue, new CultureInfo("en-US"), out _);
         }
     }
 
@@ -150,7 +150,7 @@ public partial class AppConfig : ContentPage
         if (_pageInitialized)
         {
             Console.WriteLine(e.NewTextValue);
-            IsEnabledButtMinStopTime2 = int.TryParse((string)e.NewTextValue, new CultureInfo("en-US"), out _);
+            IsEnabledButtMinStopTime2 = int.TryParse(e.NewTextValue, new CultureInfo("en-US"), out _);
         }
     }
 
@@ -231,7 +231,7 @@ public partial class AppConfig : ContentPage
     {
         if (_pageInitialized)
         {
-             IsEnabledButtUdpInfoTimer = int.TryParse((string)e.NewTextValue, new CultureInfo("en-US"), out _);   
+             IsEnabledButtUdpInfoTimer = int.TryParse(e.NewTextValue, new CultureInfo("en-US"), out _);   
         }
     }
 
@@ -342,7 +342,7 @@ public partial class AppConfig : ContentPage
         if (_pageInitialized)
         {
             Console.WriteLine(e.NewTextValue);
-            IsEnabledButtMinTargetTemp = float.TryParse((string)e.NewTextValue, new CultureInfo("en-US"), out _);
+            IsEnabledButtMinTargetTemp = float.TryParse(e.NewTextValue, new CultureInfo("en-US"), out _);
         }
     }
 
@@ -363,7 +363,7 @@ public partial class AppConfig : ContentPage
         if (_pageInitialized)
         {
             Console.WriteLine(e.NewTextValue);
-            IsEnabledButtMaxTargetTemp = float.TryParse((string)e.NewTextValue, new CultureInfo("en-US"), out _);
+            IsEnabledButtMaxTargetTemp = float.TryParse(e.NewTextValue, new CultureInfo("en-US"), out _);
         }
     }
 

@@ -274,13 +274,13 @@ public partial class ChartPage : ContentPage
         var accuracy = 2;
         for (int i = 0; i < arg.TrackballPointsInfo.Count; i++)
         {
-            var X_Label = arg.TrackballPointsInfo[i].Label;
-            X_Label = X_Label.Replace('.', ',');
-            var Y_Label = X_Label.IndexOf(',') + accuracy + 1;
+            var label = arg.TrackballPointsInfo[i].Label;
+            label = label.Replace('.', ',');
+            var labelLength = label.IndexOf(',') + accuracy + 1;
 
-            if (X_Label.Contains(',') && Y_Label < X_Label.Length)
+            if (label.Contains(',') && labelLength < label.Length)
             {
-                arg.TrackballPointsInfo[i].Label = X_Label.Substring(0, Y_Label);
+                arg.TrackballPointsInfo[i].Label = label.Substring(0, labelLength);
             }
         }
     }

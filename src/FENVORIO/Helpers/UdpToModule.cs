@@ -108,9 +108,9 @@ namespace FENVORIO
 
         #region Public Functions -------------------------------------------------------------------------------------------
 
-        protected virtual void OnMyEvent()
+        protected virtual void OnUdpJustReceived()
         {
-            Console.WriteLine("OnMyEvent activated");
+            Console.WriteLine("OnUdpJustReceived activated");
             UdpJustReceived?.Invoke(this, EventArgs.Empty);
         }
 
@@ -158,7 +158,7 @@ namespace FENVORIO
                     {
                         _udpList.Add(resp);
                         _udpHandshake.ReceivingAcq(resp.Substring(0, CommonFunc.IndexOfRepeatedChar(resp, ' ', 2)));
-                        OnMyEvent();
+                        OnUdpJustReceived();
                     }
                 }
                 _udpTimer?.Change(UDP_LISTEN_TIMER_MS, UDP_LISTEN_TIMER_MS);
